@@ -1,0 +1,24 @@
+namespace SYSALIN
+{
+    using System;
+    using UnityEngine;
+    using UnityEngine.Events;
+    using UnityEngine.EventSystems;
+    using UnityEngine.UI;
+
+    public class MenuClose : MonoBehaviour
+    {
+        public Button btn_ok;
+
+        private void ok()
+        {
+            UnityEngine.Object.Destroy(base.gameObject);
+        }
+
+        private void Start()
+        {
+            EventSystem.current.SetSelectedGameObject(this.btn_ok.gameObject);
+            this.btn_ok.onClick.AddListener(new UnityAction(this.ok));
+        }
+    }
+}
