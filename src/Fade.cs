@@ -14,6 +14,8 @@ namespace SYSALIN
 		// 1 = fade to transparency
 		// 2 = no fading
 		public int fadeMode;
+		public const int OFF_DESTROY = 1;
+		public const int ON_START = 2;
 		
 		private Color c;
 		private float alpha;

@@ -70,7 +70,7 @@ public class GOActivityManagerSeq : MonoBehaviour
 		 {
 			 // Izvrši funkciju klase GOActivity
 
-			 tmpgo = (GameObject)(Pool.pools[Pool.ACTIVITIES].pool.Pop());
+			 tmpgo = (GameObject)(Pool.pools[Pool.ACTIVITIES_IDX].pool.Pop());
 
 			 // assert: tmpgo != null
 

@@ -104,7 +104,7 @@ public class GOActivityManagerTime : MonoBehaviour
 			 {
 				 tmpd = (GOActivityData)(tmpq.Dequeue());
 
-				 tmpgo = (GameObject)(Pool.pools[Pool.ACTIVITIES].pool.Pop());
+				 tmpgo = (GameObject)(Pool.pools[Pool.ACTIVITIES_IDX].pool.Pop());
 
 				 // assert: tmpgo != null
 

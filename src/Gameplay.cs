@@ -97,6 +97,7 @@ public class Gameplay : MonoBehaviour
 		// Misc
 		
 		public static int[] gvals = new int[]{241, 112, 361};
+		public enum GVALS { HEALTH_STAT }
 		//..
 		public static GameObject greenHud;
 		public static Text scoreLevel_text, reload_text;
@@ -162,32 +163,32 @@ public class Gameplay : MonoBehaviour
 			phase1 = phase2 = phase3 = false;
 			
 			// The activity pool must exist before any GOActivityManager pops from it.
-			Pool.pools[Pool.ACTIVITIES] = new Pool(prefab_dummy_go_for_activity, 50);
+			Pool.pools[Pool.ACTIVITIES_IDX] = new Pool(prefab_dummy_go_for_activity, 50);
 
-			Pool.pools[Pool.FIRES_SMALL] = new Pool(Pool.FIRES_SMALL, prefab_small_fire, 12);
-			Pool.pools[Pool.FIRES_BIG] = new Pool(Pool.FIRES_BIG, prefab_fire, 50);
+			Pool.pools[Pool.FIRE_SMALL_IDX] = new Pool(Pool.FIRE_SMALL_IDX, prefab_small_fire, 12);
+			Pool.pools[Pool.FIRE_IDX] = new Pool(Pool.FIRE_IDX, prefab_fire, 50);
 
 			if(GlobalCfg.useOldTank)
 			{
-				Pool.pools[Pool.TANKS1] = new Pool(Pool.TANKS1, prefab_tank, 12);
-				Pool.pools[Pool.BROKENTANKS] = new Pool(Pool.BROKENTANKS, prefab_tank_broken, 50);
+				Pool.pools[Pool.TANK_IDX] = new Pool(Pool.TANK_IDX, prefab_tank, 12);
+				Pool.pools[Pool.TANK_BROKEN_IDX] = new Pool(Pool.TANK_BROKEN_IDX, prefab_tank_broken, 50);
 			}
 			else
 			{
-				Pool.pools[Pool.TANKS1] = new Pool(Pool.TANKS1, prefab_tank2, 12);
-				Pool.pools[Pool.BROKENTANKS] = new Pool(Pool.BROKENTANKS, prefab_tank_broken2, 50);
+				Pool.pools[Pool.TANK_IDX] = new Pool(Pool.TANK_IDX, prefab_tank2, 12);
+				Pool.pools[Pool.TANK_BROKEN_IDX] = new Pool(Pool.TANK_BROKEN_IDX, prefab_tank_broken2, 50);
 			}
 
-			Pool.pools[Pool.EXPLOSIONS_SMALL] = new Pool(Pool.EXPLOSIONS_SMALL, prefab_explosion_medium, 12);
-			Pool.pools[Pool.EXPLOSIONS_MEDIUM] = new Pool(Pool.EXPLOSIONS_MEDIUM, prefab_explosion_standard, 12);
-			Pool.pools[Pool.EXPLOSIONS_LARGE] = new Pool(Pool.EXPLOSIONS_LARGE, prefab_explosion_large, 12);
+			Pool.pools[Pool.EXPLOSION_MEDIUM_IDX] = new Pool(Pool.EXPLOSION_MEDIUM_IDX, prefab_explosion_medium, 12);
+			Pool.pools[Pool.EXPLOSION_STANDARD_IDX] = new Pool(Pool.EXPLOSION_STANDARD_IDX, prefab_explosion_standard, 12);
+			Pool.pools[Pool.EXPLOSIONS_LARGE_IDX] = new Pool(Pool.EXPLOSIONS_LARGE_IDX, prefab_explosion_large, 12);
 
-			Pool.pools[Pool.TANK_SHELL] = new Pool(Pool.TANK_SHELL, prefab_tank_shell, 12);
+			Pool.pools[Pool.TANK_SHELL_IDX] = new Pool(Pool.TANK_SHELL_IDX, prefab_tank_shell, 12);
 
-			Pool.pools[Pool.SPLASHES_TANK] = new Pool(Pool.SPLASHES_TANK, prefab_water_splash_tank, 12);
-			Pool.pools[Pool.SPLASHES_BULLET] = new Pool(Pool.SPLASHES_BULLET, prefab_water_splash_bullet, 12);
+			Pool.pools[Pool.WATER_SPLASHES_TANKS_IDX] = new Pool(Pool.WATER_SPLASHES_TANKS_IDX, prefab_water_splash_tank, 12);
+			Pool.pools[Pool.WATER_SPLASHES_BULLETS_IDX] = new Pool(Pool.WATER_SPLASHES_BULLETS_IDX, prefab_water_splash_bullet, 12);
 
-			Pool.pools[Pool.BURSTS] = new Pool(Pool.BURSTS, prefab_burst, 6);
+			Pool.pools[Pool.BURST_IDX] = new Pool(Pool.BURST_IDX, prefab_burst, 6);
 
 			//..
 

@@ -92,26 +92,26 @@ public class GameplayMM : MonoBehaviour
 		mainCamTransform = mainCam.transform;
 		//..
 
-		Pool.pools[Pool.ACTIVITIES] = new Pool(prefab_dummy_go_for_activity, 50);
+		Pool.pools[Pool.ACTIVITIES_IDX] = new Pool(prefab_dummy_go_for_activity, 50);
 
-		Pool.pools[Pool.FIRES_SMALL] = new Pool(Pool.FIRES_SMALL, prefab_small_fire, 12);
-		Pool.pools[Pool.FIRES_BIG] = new Pool(Pool.FIRES_BIG, prefab_fire, 50);
+		Pool.pools[Pool.FIRE_SMALL_IDX] = new Pool(Pool.FIRE_SMALL_IDX, prefab_small_fire, 12);
+		Pool.pools[Pool.FIRE_IDX] = new Pool(Pool.FIRE_IDX, prefab_fire, 50);
 
-		Pool.pools[Pool.TANKS1] = new Pool(Pool.TANKS1, prefab_tank, 12);
-		Pool.pools[Pool.BROKENTANKS] = new Pool(Pool.BROKENTANKS, prefab_tank_broken, 50);
+		Pool.pools[Pool.TANK_IDX] = new Pool(Pool.TANK_IDX, prefab_tank, 12);
+		Pool.pools[Pool.TANK_BROKEN_IDX] = new Pool(Pool.TANK_BROKEN_IDX, prefab_tank_broken, 50);
 
-		Pool.pools[TANKS2_IDX] = new Pool(Pool.TANKS1, prefab_tank2, 12);
+		Pool.pools[TANKS2_IDX] = new Pool(Pool.TANK_IDX, prefab_tank2, 12);
 
-		Pool.pools[Pool.EXPLOSIONS_SMALL] = new Pool(Pool.EXPLOSIONS_SMALL, prefab_explosion_medium, 12);
-		Pool.pools[Pool.EXPLOSIONS_MEDIUM] = new Pool(Pool.EXPLOSIONS_MEDIUM, prefab_explosion_standard, 12);
-		Pool.pools[Pool.EXPLOSIONS_LARGE] = new Pool(Pool.EXPLOSIONS_LARGE, prefab_explosion_large, 12);
+		Pool.pools[Pool.EXPLOSION_MEDIUM_IDX] = new Pool(Pool.EXPLOSION_MEDIUM_IDX, prefab_explosion_medium, 12);
+		Pool.pools[Pool.EXPLOSION_STANDARD_IDX] = new Pool(Pool.EXPLOSION_STANDARD_IDX, prefab_explosion_standard, 12);
+		Pool.pools[Pool.EXPLOSIONS_LARGE_IDX] = new Pool(Pool.EXPLOSIONS_LARGE_IDX, prefab_explosion_large, 12);
 
-		Pool.pools[Pool.TANK_SHELL] = new Pool(Pool.TANK_SHELL, prefab_tank_shell, 12);
+		Pool.pools[Pool.TANK_SHELL_IDX] = new Pool(Pool.TANK_SHELL_IDX, prefab_tank_shell, 12);
 
-		Pool.pools[Pool.SPLASHES_TANK] = new Pool(Pool.SPLASHES_TANK, prefab_water_splash_tank, 12);
-		Pool.pools[Pool.SPLASHES_BULLET] = new Pool(Pool.SPLASHES_BULLET, prefab_water_splash_bullet, 12);
+		Pool.pools[Pool.WATER_SPLASHES_TANKS_IDX] = new Pool(Pool.WATER_SPLASHES_TANKS_IDX, prefab_water_splash_tank, 12);
+		Pool.pools[Pool.WATER_SPLASHES_BULLETS_IDX] = new Pool(Pool.WATER_SPLASHES_BULLETS_IDX, prefab_water_splash_bullet, 12);
 
-		Pool.pools[Pool.BURSTS] = new Pool(Pool.BURSTS, prefab_burst, 6);
+		Pool.pools[Pool.BURST_IDX] = new Pool(Pool.BURST_IDX, prefab_burst, 6);
 
 		//..
 
@@ -200,7 +200,7 @@ public class GameplayMM : MonoBehaviour
 
 			// Spawn 3 heroja
 
-			left_tank1_GO = Pool.pools[Pool.TANKS1].pool.Pop() as GameObject;
+			left_tank1_GO = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
 			left_tank1 = left_tank1_GO.GetComponent<Tank>();
 			left_tank1.init(false);
 			left_tank1_GO.transform.position = new Vector3(50.0f, 1.2f, 12.0f);
@@ -212,7 +212,7 @@ public class GameplayMM : MonoBehaviour
 			left_tank2_GO.transform.position = new Vector3(45.0f, 1.2f, 13.0f);
 			left_tank2_GO.SetActive(true);
 
-			left_tank3_GO = Pool.pools[Pool.TANKS1].pool.Pop() as GameObject;
+			left_tank3_GO = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
 			left_tank3 = left_tank3_GO.GetComponent<Tank>();
 			left_tank3.init(false);
 			left_tank3_GO.transform.position = new Vector3(40.0f, 1.2f, 12.0f);
@@ -228,7 +228,7 @@ public class GameplayMM : MonoBehaviour
 			right_tank1_GO.transform.eulerAngles = new Vector3(270.0f, 0.0f, 0.0f);
 			right_tank1_GO.SetActive(true);
 
-			right_tank2_GO = Pool.pools[Pool.TANKS1].pool.Pop() as GameObject;
+			right_tank2_GO = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
 			right_tank2 = right_tank2_GO.GetComponent<Tank>();
 			right_tank2.init(false);
 			right_tank2_GO.transform.position = new Vector3(45.0f, 1.2f, 47.0f);

@@ -67,7 +67,7 @@ namespace SYSALIN {
 			tmpsb.Length = 0;
 			CG_get(GlobalCfg.checkversionUrl, tmpsb);
 			
-			string ret = tmpsb.ToString();
+			GlobalCfg.latestVersion = tmpsb.ToString();
 			
 			GetComponent<MenuMain>().UpdateServerInfo();
 		}
