@@ -32,12 +32,12 @@ namespace UnityEngine
         public bool loop;
         public bool enableEmission = true;
         bool playing;
-        float started;
+        float startedAt;
 
-        public bool isPlaying => playing && (loop || Time.time - started < duration);
+        public bool isPlaying => playing && (loop || Time.time - startedAt < duration);
         public void Play(bool withChildren = true)
         {
-            if (!isPlaying) started = Time.time;
+            if (!isPlaying) startedAt = Time.time;
             playing = true;
         }
         public void Stop(bool withChildren = true) => playing = false;

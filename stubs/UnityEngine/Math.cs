@@ -117,7 +117,7 @@ namespace UnityEngine
             if (d < 0) d += 360.0;
             double r = Math.Round(d);
             if (Math.Abs(d - r) < 1e-4) d = r;
-            if (d >= 360.0) d -= 360.0;
+            if (d >= 360.0 || d == 0) d = 0;
             return (float)d;
         }
 
