@@ -55,6 +55,7 @@ namespace Play
                 case "key":
                     Input.Press(arg);
                     Engine.Frame();
+                    Engine.Frame();
                     return "";
                 case "wait":
                     Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
