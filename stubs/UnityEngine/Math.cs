@@ -89,13 +89,14 @@ namespace UnityEngine
             get
             {
                 // Matrix of R = Ry * Rx * Rz, read back in [0, 360).
-                double qx = x, qy = y, qz = z, qw = w;
+                double n = Math.Sqrt((double)x * x + (double)y * y + (double)z * z + (double)w * w);
+                double qx = x / n, qy = y / n, qz = z / n, qw = w / n;
                 double m02 = 2 * (qx * qz + qw * qy), m22 = 1 - 2 * (qx * qx + qy * qy);
                 double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz);
                 double m12 = 2 * (qy * qz - qw * qx), m00 = 1 - 2 * (qy * qy + qz * qz), m20 = 2 * (qx * qz - qw * qy);
                 double sx = Math.Clamp(-m12, -1.0, 1.0);
                 double ex = Math.Asin(sx), ey, ez;
-                if (Math.Abs(sx) < 0.999999)
+                if (Math.Abs(sx) < 0.99999)
                 {
                     ey = Math.Atan2(m02, m22);
                     ez = Math.Atan2(m10, m11);

@@ -168,7 +168,7 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set { localRot = value; eulerHint = null; } }
+        public Quaternion localRotation { get => localRot; set { localRot = value.Normalized(); eulerHint = null; } }
         public Vector3 localScale { get => localScl; set => localScl = value; }
         public Vector3 lossyScale => parentField == null ? localScl : Vector3.Scale(parentField.lossyScale, localScl);
 
@@ -181,7 +181,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parentField == null ? localRot : parentField.rotation * localRot;
-            set { localRot = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; eulerHint = null; }
+            set { localRot = (parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value).Normalized(); eulerHint = null; }
         }
 
         static Vector3 Wrap(Vector3 e) => new Vector3(Wrap(e.x), Wrap(e.y), Wrap(e.z));

@@ -9,9 +9,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The start-up check and the main menu's jobs, driven through the host's scenes.</summary>
-    public class MenuTests
+    public class MenuTests : System.IDisposable
     {
         public MenuTests() => World.Fresh();
+
+        public void Dispose() => Assert.Empty(Engine.Errors);
 
         static void SaveProfile(int level)
         {
@@ -98,7 +100,6 @@ namespace Game.Tests
             Engine.Run(5f);
             Assert.True((cam.position - before).magnitude > 1f);
             Assert.Equal(10f, cam.position.y, 3);
-            Assert.Empty(Engine.Errors);
         }
 
         [Fact]

@@ -7,9 +7,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The rules the game's parts carry: profiles, counters, activities, fades.</summary>
-    public class RulesTests
+    public class RulesTests : System.IDisposable
     {
         public RulesTests() => World.Fresh();
+
+        public void Dispose() => Assert.Empty(Engine.Errors);
 
         static string ProfilePath(string idx) => Path.Combine(Application.persistentDataPath, idx + ".pro");
 
