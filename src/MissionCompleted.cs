@@ -50,7 +50,7 @@ namespace SYSALIN {
                         {
                             // trial, show reg message
                             Text t = menu.GetComponentInChildren<Text>();
-                            t.text = "<color=00ff00>Congrats, you completed the demo level! :)</color>";
+                            t.text = "<color=#00ff00>Congrats, you completed the demo level! :)</color>";
                             button.onClick.AddListener(() =>
                             {
                                 SceneLoader sl = gameObject.AddComponent<SceneLoader>();

@@ -1,6 +1,7 @@
 // The console host's scenes and prefabs: the engine's part of the game. Every object is a blank
 // placeholder (no art, sounds or meshes) holding what the game's scripts look up.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using SYSALIN;
 using UnityEngine;
@@ -37,6 +38,12 @@ namespace Play
                 f.SetValue(script, c.AddComponent(f.FieldType));
             }
             return script;
+        }
+
+        /// <summary>Sets each of the script's fields named in the table.</summary>
+        static void Wire(Component script, Dictionary<string, GameObject> prefabs)
+        {
+            foreach (var p in prefabs) script.GetType().GetField(p.Key).SetValue(script, p.Value);
         }
 
         static GameObject Canvas(string name)
@@ -140,55 +147,58 @@ namespace Play
             var preloadCanvas = ImageCanvas("preload_canvas", 3);
             var preloadCanvasBlack = ImageCanvas("preload_canvas_black", 1);
 
-            // Prefabs the main menu and the gameplay share.
-            var tank = TankPrefab("tank");
-            var tank2 = TankPrefab("tank2");
-            var wreck = WreckPrefab("tank_broken");
-            var wreck2 = WreckPrefab("tank_broken2");
-            var smallFire = Effect<Fire>("small_fire", 1f, true);
-            var fire = Effect<Fire>("fire", 1f, true);
-            var explosionMedium = Effect<Explosion>("explosion_medium", 1f);
-            var explosionStandard = Effect<Explosion>("explosion_standard", 1f);
-            var explosionLarge = Effect<Explosion>("explosion_large", 1.5f);
-            var splashTank = Effect<StandardPS>("water_splash_tank", 1f);
-            var splashBullet = Effect<StandardPS>("water_splash_bullet", 1f);
-            var burst = Effect<StandardPS>("burst", 1f);
-            var light = Engine.Asset(() => Obj("dir_light"));
-            var activity = Engine.Asset(() =>
+            // Prefabs the main menu and the gameplay share, by the name of the field that holds them.
+            var shared = new Dictionary<string, GameObject>
             {
-                var g = Obj("activity");
-                g.AddComponent<GOActivity>();
-                return g;
-            });
-            var shell = Engine.Asset(() =>
-            {
-                var g = Obj("tank_shell");
-                g.transform.position = new Vector3(0f, 100f, 0f);
-                g.AddComponent<Rigidbody>().mass = 50f;
-                var sphere = g.AddComponent<SphereCollider>();
-                sphere.isTrigger = true;
-                sphere.radius = 0.1f;
-                g.AddComponent<AudioSource>();
-                g.AddComponent<Prefab>();
-                g.AddComponent<ProjectileRotated>();
-                return g;
-            });
-            var map = Engine.Asset(() =>
-            {
-                var g = Obj("map_flat", null, "terrain");
-                g.AddComponent<Terrain>().terrainData = new TerrainData { size = new Vector3(100f, 6.5f, 60f) };
-                g.AddComponent<TerrainCollider>();
-                return g;
-            });
-            var water = Engine.Asset(() =>
-            {
-                var g = Obj("water_day", null, "water");
-                var box = g.AddComponent<BoxCollider>();
-                box.isTrigger = true;
-                box.center = new Vector3(0f, -5f, 0f);
-                box.size = new Vector3(300f, 10f, 260f);
-                return g;
-            });
+                ["prefab_tank"] = TankPrefab("tank"),
+                ["prefab_tank2"] = TankPrefab("tank2"),
+                ["prefab_tank_broken"] = WreckPrefab("tank_broken"),
+                ["prefab_tank_broken2"] = WreckPrefab("tank_broken2"),
+                ["prefab_small_fire"] = Effect<Fire>("small_fire", 1f, true),
+                ["prefab_fire"] = Effect<Fire>("fire", 1f, true),
+                ["prefab_explosion_medium"] = Effect<Explosion>("explosion_medium", 1f),
+                ["prefab_explosion_standard"] = Effect<Explosion>("explosion_standard", 1f),
+                ["prefab_explosion_large"] = Effect<Explosion>("explosion_large", 1.5f),
+                ["prefab_water_splash_tank"] = Effect<StandardPS>("water_splash_tank", 1f),
+                ["prefab_water_splash_bullet"] = Effect<StandardPS>("water_splash_bullet", 1f),
+                ["prefab_burst"] = Effect<StandardPS>("burst", 1f),
+                ["prefab_dir_light"] = Engine.Asset(() => Obj("dir_light")),
+                ["prefab_dummy_go_for_activity"] = Engine.Asset(() =>
+                {
+                    var g = Obj("activity");
+                    g.AddComponent<GOActivity>();
+                    return g;
+                }),
+                ["prefab_tank_shell"] = Engine.Asset(() =>
+                {
+                    var g = Obj("tank_shell");
+                    g.transform.position = new Vector3(0f, 100f, 0f);
+                    g.AddComponent<Rigidbody>().mass = 50f;
+                    var sphere = g.AddComponent<SphereCollider>();
+                    sphere.isTrigger = true;
+                    sphere.radius = 0.1f;
+                    g.AddComponent<AudioSource>();
+                    g.AddComponent<Prefab>();
+                    g.AddComponent<ProjectileRotated>();
+                    return g;
+                }),
+                ["prefab_map_flat"] = Engine.Asset(() =>
+                {
+                    var g = Obj("map_flat", null, "terrain");
+                    g.AddComponent<Terrain>().terrainData = new TerrainData { size = new Vector3(100f, 6.5f, 60f) };
+                    g.AddComponent<TerrainCollider>();
+                    return g;
+                }),
+                ["prefab_water_day"] = Engine.Asset(() =>
+                {
+                    var g = Obj("water_day", null, "water");
+                    var box = g.AddComponent<BoxCollider>();
+                    box.isTrigger = true;
+                    box.center = new Vector3(0f, -5f, 0f);
+                    box.size = new Vector3(300f, 10f, 260f);
+                    return g;
+                }),
+            };
 
             Engine.RegisterScene("start", () =>
             {
@@ -227,23 +237,7 @@ namespace Play
                 var g = Obj("GameplayMM");
                 var mm = g.AddComponent<GameplayMM>();
                 mm.introMusic = g.AddComponent<AudioSource>();
-                mm.prefab_dir_light = light;
-                mm.prefab_dummy_go_for_activity = activity;
-                mm.prefab_tank = tank;
-                mm.prefab_tank2 = tank2;
-                mm.prefab_tank_broken = wreck;
-                mm.prefab_tank_broken2 = wreck2;
-                mm.prefab_small_fire = smallFire;
-                mm.prefab_fire = fire;
-                mm.prefab_explosion_medium = explosionMedium;
-                mm.prefab_explosion_standard = explosionStandard;
-                mm.prefab_explosion_large = explosionLarge;
-                mm.prefab_water_splash_tank = splashTank;
-                mm.prefab_water_splash_bullet = splashBullet;
-                mm.prefab_tank_shell = shell;
-                mm.prefab_burst = burst;
-                mm.prefab_map_flat = map;
-                mm.prefab_water_day = water;
+                Wire(mm, shared);
                 mm.prefab_logo = logo;
 
                 var canvas = Canvas("Canvas");
@@ -285,24 +279,8 @@ namespace Play
                 var g = Obj("Gameplay");
                 var gp = g.AddComponent<Gameplay>();
                 for (int i = 0; i < 4; i++) g.AddComponent<AudioSource>();
-                gp.prefab_dir_light = light;
                 gp.prefab_greenhud = hud;
-                gp.prefab_dummy_go_for_activity = activity;
-                gp.prefab_tank = tank;
-                gp.prefab_tank2 = tank2;
-                gp.prefab_tank_broken = wreck;
-                gp.prefab_tank_broken2 = wreck2;
-                gp.prefab_small_fire = smallFire;
-                gp.prefab_fire = fire;
-                gp.prefab_explosion_medium = explosionMedium;
-                gp.prefab_explosion_standard = explosionStandard;
-                gp.prefab_explosion_large = explosionLarge;
-                gp.prefab_water_splash_tank = splashTank;
-                gp.prefab_water_splash_bullet = splashBullet;
-                gp.prefab_tank_shell = shell;
-                gp.prefab_burst = burst;
-                gp.prefab_map_flat = map;
-                gp.prefab_water_day = water;
+                Wire(gp, shared);
                 gp.pf_menu_quit = quit;
                 gp.pf_menu_mission_completed = missionCompleted;
                 gp.pf_menu_gameover = gameOver;
