@@ -18,19 +18,15 @@ namespace SYSALIN {
             GameplayMM.introMusicStatic.Play();
         }
 
-        static bool Enter(string name) {
-            if (slot == name) return false;
+        static void Enter(string name) {
+            if (slot == name) return;
             slot = name;
             slotStart = Time.time;
             fromPos = GameplayMM.mainCamTransform.position;
             fromEuler = GameplayMM.mainCamTransform.eulerAngles;
-            return true;
         }
 
-        static float Ease(float from, float to, float t) {
-            return Mathf.SmoothStep(from, to, t);
-        }
-
+        // Turns the short way round.
         static float EaseAngle(float from, float to, float t) {
             float d = ((to - from) % 360f + 540f) % 360f - 180f;
             return Mathf.SmoothStep(from, from + d, t);
@@ -40,7 +36,7 @@ namespace SYSALIN {
             Enter(name);
             float t = (Time.time - slotStart) / duration;
             Transform cam = GameplayMM.mainCamTransform;
-            cam.position = new Vector3(Ease(fromPos.x, toPos.x, t), Ease(fromPos.y, toPos.y, t), Ease(fromPos.z, toPos.z, t));
+            cam.position = new Vector3(Mathf.SmoothStep(fromPos.x, toPos.x, t), Mathf.SmoothStep(fromPos.y, toPos.y, t), Mathf.SmoothStep(fromPos.z, toPos.z, t));
             cam.eulerAngles = new Vector3(EaseAngle(fromEuler.x, toEuler.x, t), EaseAngle(fromEuler.y, toEuler.y, t), EaseAngle(fromEuler.z, toEuler.z, t));
             return false;
         }
