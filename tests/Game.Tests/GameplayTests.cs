@@ -162,6 +162,10 @@ namespace Game.Tests
             Assert.Equal(Pool.MAX_TANKS - 1, Free(Pool.TANK_IDX));
             World.Run("wait 34");
             Assert.Equal(fires, Free(Pool.FIRE_IDX));
+            var wreck = Engine.SceneObjects.Single(g => g.activeInHierarchy && g.tag == "tank_broken");
+            Drop(wreck.transform.position);
+            Assert.False(wreck.activeSelf);
+            Assert.Equal(Pool.MAX_TANKS_BROKEN, Free(Pool.TANK_BROKEN_IDX));
         }
 
         [Fact]
@@ -304,11 +308,55 @@ namespace Game.Tests
             World.WaitFor(() => Engine.ActiveScene == "main menu", 3f);
         }
 
+        static float Flat(Vector3 v) => new Vector3(v.x, 0, v.z).magnitude;
+
+        /// <summary>Holds the turret keys until the turret points at the enemy.</summary>
+        static void AimTurret(Tank enemy)
+        {
+            for (int pass = 0; pass < 2; pass++)
+            {
+                for (int i = 0; i < 600; i++)
+                {
+                    float want = Quaternion.LookRotation(enemy.transform.position - Hero.transform.position).eulerAngles.y;
+                    float d = ((want - Hero.top.transform.eulerAngles.y) % 360f + 540f) % 360f - 180f;
+                    if (Mathf.Abs(d) < 0.5f) break;
+                    World.Run(d > 0 ? "hold Turret Right/Left 1" : "hold Turret Right/Left -1");
+                    Engine.Frame();
+                }
+                World.Run("release Turret Right/Left");
+                World.Run("wait 0.3");
+            }
+        }
+
+        /// <summary>A player's way to the enemy: aim, fire, watch where the shell lands, raise or lower the barrel.</summary>
+        static void ShootUntilDestroyed(Tank enemy)
+        {
+            World.Run("hold Turret Up/Down 1");
+            World.Run("wait 1.5");
+            World.Run("release Turret Up/Down");
+            for (int shot = 0; shot < 40 && enemy.gameObject.activeSelf; shot++)
+            {
+                WaitUntilReloaded();
+                AimTurret(enemy);
+                World.Run("key Fire");
+                Engine.Frame();
+                var shell = Engine.SceneObjects.Select(g => g.GetComponent<ProjectileRotated>())
+                    .Single(p => p != null && p.gameObject.activeInHierarchy && p.tank == Hero);
+                Vector3 landed = shell.transform.position;
+                World.WaitFor(() => { if (shell.gameObject.activeSelf) landed = shell.transform.position; return !shell.gameObject.activeSelf; }, 6f);
+                bool isShort = Flat(landed - Hero.transform.position) < Flat(enemy.transform.position - Hero.transform.position);
+                if (isShort == Hero.tubeAngle < 310f) World.Run("hold Turret Up/Down 1");
+                else World.Run("hold Turret Up/Down -1");
+                World.Run("wait 0.25");
+                World.Run("release Turret Up/Down");
+            }
+        }
+
         [Fact]
         public void OnlyEnemyDestroyedCompletesTheDemoMissionAndContinueShows()
         {
             StartLevel();
-            Drop(Enemy.transform.position);
+            ShootUntilDestroyed(Enemy);
             Assert.Equal(0, Tank.totalEnemies);
             Assert.NotNull(Camera.main.GetComponent<MissionCompleted>());
             World.WaitFor(() => World.Named("menu_mission_completed(Clone)") != null, 7f);
