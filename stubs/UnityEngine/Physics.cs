@@ -58,8 +58,6 @@ namespace UnityEngine
     {
         public GameObject gameObject;
         public Collider collider;
-        public Rigidbody rigidbody;
-        public Transform transform => gameObject.transform;
     }
 
     public abstract class Collider : Component
@@ -126,7 +124,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        internal static Vector3 gravity = new Vector3(0, -9.81f, 0);
         internal static readonly HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 
         internal class Shape
@@ -253,7 +251,7 @@ namespace UnityEngine
             contacts.UnionWith(now);
         }
 
-        static Collision Hit(Collider c) => new Collision { gameObject = c.gameObject, collider = c, rigidbody = c.attachedRigidbody };
+        static Collision Hit(Collider c) => new Collision { gameObject = c.gameObject, collider = c };
 
         static void Tell(Collider to, string message, object arg)
         {

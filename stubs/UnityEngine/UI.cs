@@ -23,7 +23,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
 }
@@ -105,12 +104,9 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         public string text = "";
-        public bool isFocused { get; private set; }
-
         public void OnPointerClick(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) return;
-            isFocused = true;
             EventSystem.current?.SetSelectedGameObject(gameObject);
         }
     }
