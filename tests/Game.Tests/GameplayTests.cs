@@ -269,14 +269,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroShotDeadShowsTheScorePostsItAndOffersTheHiscores()
+        public void HeroShotDeadByTheEnemyShowsTheScorePostsItAndOffersTheHiscores()
         {
+            Random.InitState(4);
             StartLevel();
             Gameplay.score = 300;
             Gameplay.ps.reset();
             Gameplay.ps.set(300);
-            Drop(Hero.transform.position);
-            Assert.True(Gameplay.heroDied);
+            World.WaitFor(() => Gameplay.heroDied, 600f);
+            Assert.True(Hero.health <= 0);
             Assert.True(Camera.main.GetComponent<DeathCam>().wasHit);
             World.WaitFor(() => World.Named("menu_gameover(Clone)") != null, 20f);
             Engine.Frame();
