@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
-        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed || (o is Component c && c.gameObject.destroyed);
         public static bool operator ==(Object a, Object b)
         {
             bool an = IsNull(a), bn = IsNull(b);

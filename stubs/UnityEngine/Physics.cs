@@ -125,7 +125,8 @@ namespace UnityEngine
     public static class Physics
     {
         internal static Vector3 gravity = new Vector3(0, -9.81f, 0);
-        internal static readonly HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
+        /// <summary>Touching pairs of the last step, in the order the colliders were found.</summary>
+        internal static readonly List<(Collider, Collider)> contacts = new List<(Collider, Collider)>();
 
         internal class Shape
         {
@@ -228,7 +229,7 @@ namespace UnityEngine
             var colliders = all.SelectMany(g => g.GetComponents<Collider>())
                 .Where(c => c.enabled && (c.attachedRigidbody == null || c.attachedRigidbody.detectCollisions)).ToList();
             var shapes = colliders.ToDictionary(c => c, c => c.Shape());
-            var now = new HashSet<(Collider, Collider)>();
+            var now = new List<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
@@ -237,18 +238,20 @@ namespace UnityEngine
                     if ((ra == null && rb == null) || ra == rb) continue;
                     if (shapes[a].Overlaps(shapes[b])) now.Add((a, b));
                 }
-            foreach (var (a, b) in now.Where(p => !contacts.Contains(p)).ToList())
+            var before = new HashSet<(Collider, Collider)>(contacts);
+            foreach (var (a, b) in now.Where(p => !before.Contains(p)).ToList())
             {
                 if (a.isTrigger || b.isTrigger) { Tell(a, "OnTriggerEnter", b); Tell(b, "OnTriggerEnter", a); }
                 else { Tell(a, "OnCollisionEnter", Hit(b)); Tell(b, "OnCollisionEnter", Hit(a)); }
             }
-            foreach (var (a, b) in contacts.Where(p => !now.Contains(p)).ToList())
+            var touching = new HashSet<(Collider, Collider)>(now);
+            foreach (var (a, b) in contacts.Where(p => !touching.Contains(p)).ToList())
             {
                 if (a.destroyed || b.destroyed || a.isTrigger || b.isTrigger) continue;
                 Tell(a, "OnCollisionExit", Hit(b)); Tell(b, "OnCollisionExit", Hit(a));
             }
             contacts.Clear();
-            contacts.UnionWith(now);
+            contacts.AddRange(now);
         }
 
         static Collision Hit(Collider c) => new Collision { gameObject = c.gameObject, collider = c };

@@ -49,6 +49,8 @@ namespace Game.Tests
             Gameplay.data = null;
             Gameplay.gameMode = 1;
             GameplayCommon.timeStopped = false;
+            Tank.placeOnsideA = CameraGameplay.sideA = true;
+            Gameplay.preloadFrameCntr = GameplayMM.preloadFrameCntr = 0;
             Time.timeScale = 1f;
             UnityEngine.Random.InitState(7);
         }
