@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the object model. Objects, game objects,
 // components and transforms, with prefab assets, Instantiate's deep copy and deferred Destroy.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -222,9 +221,7 @@ namespace UnityEngine
             {
                 Vector3 pos = position, scale = lossyScale;
                 Quaternion rot = rotation;
-                parentField?.children.Remove(this);
-                parentField = value;
-                value?.children.Add(this);
+                SetParentLocal(value);
                 position = pos;
                 rotation = rot;
                 Vector3 ps = value == null ? Vector3.one : value.lossyScale;
