@@ -41,7 +41,8 @@ namespace Play
                 case "pick":
                     var dropdown = Newest<Dropdown>(w[1]);
                     if (dropdown == null) return "no dropdown " + w[1];
-                    dropdown.value = int.Parse(w[2]);
+                    if (w.Length < 3 || !int.TryParse(w[2], out int index)) return "not a number: " + Rest(w, 2);
+                    dropdown.value = index;
                     return "";
                 case "hold":
                     if (w.Length > 2 && float.TryParse(w[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
@@ -58,7 +59,9 @@ namespace Play
                     Engine.Frame();
                     return "";
                 case "wait":
-                    Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                    if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                        return "not a number: " + arg;
+                    Engine.Run(seconds);
                     return "";
                 case "show":
                     return Show();
@@ -69,7 +72,8 @@ namespace Play
             }
         }
 
-        /// <summary>The scene, active texts and labels, the camera, each active tank's position and health.</summary>
+        /// <summary>The scene, active texts and labels, the buttons and input fields that can be clicked or typed in
+        /// now (the selected one marked), the camera, each active tank's position and health.</summary>
         public static string Show()
         {
             var s = new StringBuilder();
@@ -77,6 +81,10 @@ namespace Play
             foreach (var t in Engine.SceneObjects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Text>()))
                 if (t.text.Length > 0) s.AppendLine($"text {t.name}: {t.text}");
             foreach (string label in GUI.labels) s.AppendLine("label: " + label);
+            var selected = EventSystem.current?.currentSelectedGameObject;
+            var reachable = Selectable.allSelectables.Where(c => (c is Button || c is InputField) && c.IsInteractable())
+                .Select(c => c.gameObject == selected ? $"[{c.name}]" : c.name).ToList();
+            if (reachable.Count > 0) s.AppendLine("buttons: " + string.Join(" ", reachable));
             var cam = Camera.main;
             if (cam != null) s.AppendLine($"camera: {cam.transform.position} {cam.transform.eulerAngles}");
             foreach (var g in Engine.SceneObjects.Where(g => g.activeInHierarchy && g.tag == "tank"))
