@@ -347,6 +347,7 @@ namespace SYSALIN
 				// exactly where the camera was.
 				curPos = startPos = mainCam.transform.position;
 				curEuler = mainCam.transform.eulerAngles;
+				tmpv3_2 = tank.top.transform.eulerAngles;
 				correctEuler ();
 				startEuler = curEuler;
 				modePhase1 = modePhase2 = false;
@@ -408,6 +409,7 @@ namespace SYSALIN
 				mainCam.transform.parent = tank.top.transform;
 				curPos = startPos = mainCam.transform.position;
 				curEuler = mainCam.transform.eulerAngles;
+				tmpv3_2 = tank.top.transform.eulerAngles;
 				correctEuler ();
 				startEuler = curEuler;
 				modePhase1 = modePhase2 = false;

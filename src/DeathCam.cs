@@ -41,8 +41,8 @@ namespace SYSALIN
 		
 		private float timePauseStart;
 		private bool
-		doShakeX = true,
-		doShakeZ = true;
+		doShakeX = false,
+		doShakeZ = false;
 		
 		private
 		float
@@ -122,8 +122,7 @@ namespace SYSALIN
 				
 				if(tmpf > shakeSizeZ)
 				{
-					// Unlike the x axis, shakeSizeZ is not raised here, so the z amplitude stays
-					// as it was.
+					shakeSizeZ = tmpf;
 					shakeSizeZreduction = 0.25f;
 					
 					shakeSpeedZ = 3f*multiplierZ;
@@ -282,7 +281,6 @@ namespace SYSALIN
 							velocityZ -= 3f*Time.deltaTime;
 							if(velocityZ <= 0f) velocityZ = 0f;
 						}
-						tmpv3.z += velocityZ*Time.deltaTime;
 						
 						if(watch_v3.z < Gameplay.mapSize.z/2f || plusZ)
 						{

@@ -27,6 +27,8 @@ namespace SYSALIN
 			{
 				if(burning != null)
 				{
+					// FireRemove faded the volume out when this fire was last put out.
+					burning.volume = 1f;
 					burning.Play();
 				}
 				ps.Play();

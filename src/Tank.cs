@@ -251,10 +251,11 @@ namespace SYSALIN {
       // Start Health.
       this.health = 100;
 
-      Gameplay.ph.reset();
-      // The player health display is reset and refilled on every init, including for AI tanks,
-      // because Gameplay.ph is shared.
-      Gameplay.ph.set((int) Gameplay.gvals[(int) Gameplay.GVALS.HEALTH_STAT] - 141);
+      // Gameplay.ph follows the hero's health, so an enemy's init leaves it alone.
+      if (this.player) {
+        Gameplay.ph.reset();
+        Gameplay.ph.set((int) Gameplay.gvals[(int) Gameplay.GVALS.HEALTH_STAT] - 141);
+      }
 
     }
 
@@ -519,7 +520,7 @@ namespace SYSALIN {
         tmp_go.SetActive(true);
         
         Gameplay.levelCurNumOfRespawns += 1;
-        // This undoes the decrement the dying tank made in explode(), so the live count is
+        // This undoes the decrement the dying tank made in died(), so the live count is
         // unchanged while a respawn is still owed.
         Tank.totalEnemies += 1;
         Debug.Log("level: " + Gameplay.curLevel + " total left:" + Tank.totalEnemies + " " + Gameplay.levelDoRespawn + " " + Gameplay.levelNumOfRespawns + " <= " + Gameplay.levelCurNumOfRespawns);
@@ -558,8 +559,6 @@ namespace SYSALIN {
         CameraGameplay.detach();
       }
       
-      // The count is lowered for any tank that explodes, including the player.
-      Tank.totalEnemies -= 1;
       // The tank is hidden before the broken model is shown so the two are never visible together.
       // The transform is still read afterwards for the explosion position, one unit above the
       // tank.
@@ -583,6 +582,10 @@ namespace SYSALIN {
     private void died() {
       isDead = true;
       this.stopSounds();
+      // Only an enemy lowers the count of enemies left, whether it exploded or sank.
+      if (!player) {
+        Tank.totalEnemies -= 1;
+      }
 
       if (player) {
         if (Gameplay.gameMode == 1) {

@@ -6,8 +6,7 @@ namespace SYSALIN {
 	/// </summary>
 	public class TankBroken : MonoBehaviour {
 		/// <summary>
-		/// Reset in Awake only, so a pooled tank that is reused never receives the blast impulse a
-		/// second time.
+		/// Cleared in Awake and by backToPool, so each use of a pooled wreck is thrown once.
 		/// </summary>
 		bool explosionForcesApplied;
 		bool sounds_played; // if danger sounds played
@@ -134,7 +133,7 @@ namespace SYSALIN {
 		void backToPool() {
 			// Motion is cleared so a reused object does not keep the old momentum.
 			rb.velocity = rb.angularVelocity = Vector3.zero;
-			initialized = false;
+			initialized = explosionForcesApplied = false;
 			gameObject.GetComponent<Prefab>().returnToPool();
 		}
 	}

@@ -166,6 +166,14 @@ namespace Game.Tests
             Drop(wreck.transform.position);
             Assert.False(wreck.activeSelf);
             Assert.Equal(Pool.MAX_TANKS_BROKEN, Free(Pool.TANK_BROKEN_IDX));
+
+            // The hero's wreck and its flame are the ones just returned to their pools.
+            Drop(Hero.transform.position + Hero.transform.forward * 0.3f);
+            Assert.True(wreck.activeSelf);
+            Assert.NotEqual(Vector3.zero, wreck.GetComponent<Rigidbody>().angularVelocity);
+            World.Run("wait 1.5");
+            var flame = Engine.SceneObjects.Single(g => g.activeInHierarchy && g.GetComponent<Fire>() != null);
+            Assert.Equal(1f, flame.GetComponent<AudioSource>().volume);
         }
 
         [Fact]
@@ -194,6 +202,21 @@ namespace Game.Tests
             World.Run("release Temporary overview");
             World.Run("wait 1");
             Assert.True(cam.position == top.position + top.rotation * new Vector3(0, 1f, -3.6f));
+
+            // The overview looks along yaw 270; the tank turns back past north while it is up.
+            World.Run("hold Tank Right/Left 1");
+            World.WaitFor(() => top.eulerAngles.y > 100f, 10f);
+            World.Run("release Tank Right/Left");
+            World.Run("key Overview camera");
+            World.WaitFor(() => CameraGameplay.mode == 4, 2f);
+            World.Run("hold Tank Right/Left -1");
+            World.WaitFor(() => top.eulerAngles.y < 45f, 10f);
+            World.Run("release Tank Right/Left");
+            World.Run("wait 2");
+            bool longWay = false;
+            World.Run("key Default camera");
+            World.WaitFor(() => { longWay |= cam.eulerAngles.y > 90f && cam.eulerAngles.y < 260f; return CameraGameplay.mode == 2; }, 2f);
+            Assert.False(longWay);
         }
 
         [Fact]
@@ -271,7 +294,7 @@ namespace Game.Tests
         [Fact]
         public void HeroShotDeadByTheEnemyShowsTheScorePostsItAndOffersTheHiscores()
         {
-            Random.InitState(4);
+            Random.InitState(2);
             StartLevel();
             Gameplay.score = 300;
             Gameplay.ps.reset();
@@ -290,6 +313,28 @@ namespace Game.Tests
             var saved = new ProfileData();
             Assert.True(saved.read("0"));
             Assert.Equal((1, 0, 100), (saved.level, saved.score, saved.health));
+        }
+
+        static float Signed(float angle) => angle > 180f ? angle - 360f : angle;
+
+        [Fact]
+        public void ShotHeroDeathCamShakesAboutTheViewItFoundAndRolls()
+        {
+            StartLevel();
+            World.Run("key Sideline camera");
+            World.WaitFor(() => CameraGameplay.mode == 3, 2f);
+            Transform cam = Camera.main.transform;
+            float pitch = cam.eulerAngles.x, widestPitch = 0f, widestRoll = 0f;
+            Drop(Hero.transform.position + Hero.transform.forward * 0.3f);
+            Assert.True(Camera.main.GetComponent<DeathCam>().wasHit);
+            for (int i = 0; i < 120; i++)
+            {
+                Engine.Frame();
+                widestPitch = System.Math.Max(widestPitch, Mathf.Abs(Signed(cam.localEulerAngles.x - pitch)));
+                widestRoll = System.Math.Max(widestRoll, Mathf.Abs(Signed(cam.localEulerAngles.z)));
+            }
+            Assert.InRange(widestPitch, 2f, 3f);
+            Assert.InRange(widestRoll, 2f, 3f);
         }
 
         [Fact]
@@ -369,6 +414,17 @@ namespace Game.Tests
             Assert.NotNull(World.Named("btn_continue"));
             Assert.Equal(2, GlobalCfg.curProfile.level);
             Assert.Equal(100, GlobalCfg.curProfile.score);
+        }
+
+        [Fact]
+        public void OnlyEnemySunkInTheWaterCompletesTheMission()
+        {
+            StartLevel();
+            Tank enemy = Enemy;
+            enemy.transform.position = new Vector3(enemy.transform.position.x, 1.2f, 65f);
+            World.WaitFor(() => !enemy.gameObject.activeSelf, 5f);
+            Assert.Equal(0, Tank.totalEnemies);
+            Assert.NotNull(Camera.main.GetComponent<MissionCompleted>());
         }
     }
 }
