@@ -8,7 +8,7 @@ namespace SYSALIN {
 /// </summary>
 public class GOActivityManagerSeq : MonoBehaviour
 {
-	private Queue data;
+	private Queue data = new Queue();
 
 	private GOActivityData curData;
 	private float startTime;
@@ -24,7 +24,7 @@ public class GOActivityManagerSeq : MonoBehaviour
 	Vector3 tmpv3;
 
 	/// <summary>
-	/// Add only after Start has run, because the queue is created in Start.
+	/// May be called as soon as the component is added: the queue is created with it.
 	/// </summary>
 	public void Add(GOActivityData data)
 	{
@@ -33,8 +33,6 @@ public class GOActivityManagerSeq : MonoBehaviour
 
 	void Start() 
 	{
-		data = new Queue();
-
 		fetchNext = true;
 		startTime = 0.0f;
 

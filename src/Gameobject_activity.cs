@@ -79,19 +79,15 @@ namespace SYSALIN
 			// only once per setup.
 			if(data.posIsOffset)
 			{
-				startPos = tmpv3 = data.go.transform.position;
+				startPos = curPos = tmpv3 = data.go.transform.position;
 				tmpv3 += data.pos;
 				data.pos = tmpv3;
 			}
 			else
 			{
-				// Without an offset startPos is never set, so the easing starts from whatever
-				// startPos held before.
-				curPos = tmpv3 = data.go.transform.position;
+				startPos = curPos = tmpv3 = data.go.transform.position;
 			}
 
-			// With an offset, curPos is not refreshed, so this compares against the last value
-			// from a previous use.
 			if(curPos.x != data.pos.x)
 			{
 				smoothPosX = true;
@@ -110,6 +106,8 @@ namespace SYSALIN
 		
 		private void initRot()
 		{
+			smoothRotX = smoothRotY = smoothRotZ = false;
+			
 			if(data.rotIsOffset)
 			{
 				if(data.rotRelativeToPrefab)
@@ -121,14 +119,14 @@ namespace SYSALIN
 				}
 				else
 				{
-					startRot = tmpv3 = data.go.transform.eulerAngles;
+					startRot = curRot = tmpv3 = data.go.transform.eulerAngles;
 					tmpv3 += data.euler;
 					data.euler = tmpv3;
 				}
 			}
 			else
 			{
-				curRot = tmpv3 = data.go.transform.eulerAngles;
+				startRot = curRot = tmpv3 = data.go.transform.eulerAngles;
 			}
 
 			if(curRot.x != data.euler.x)

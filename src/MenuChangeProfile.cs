@@ -71,7 +71,7 @@ namespace SYSALIN
         private void onNickPicked()
         {
             ProfileData prof = new ProfileData();
-            if (prof.read(this.dropdown_nick.value.ToString()))
+            if (prof.read(this.dropdown_nick.value.ToString()) && prof.nick == this.dropdown_nick.options[this.dropdown_nick.value].text && prof.email == this.input_email.text)
             {
                 this.text_profile_details.text = "level: " + prof.level + "\nscore: " + prof.score + "\nhealth: " + prof.health;
             }
@@ -88,7 +88,7 @@ namespace SYSALIN
                 else
                 {
                     this.retData.Length = 0;
-                    CG_get(GlobalCfg.listNicksUrl + this.input_email.text, this.retData);
+                    CG_get(GlobalCfg.listNicksUrl + WWW.EscapeURL(this.input_email.text), this.retData);
                     this.res = this.retData.ToString();
                     if (this.res == "-1")
                     {
@@ -143,6 +143,12 @@ namespace SYSALIN
                     {
                         data2.read(this.dropdown_nick.value.ToString());
                         data2.pass = MD5.md5(this.input_pass.text);
+                        // The file holds whoever last had this list position; another account's
+                        // progress is not carried over.
+                        if (data2.nick != this.dropdown_nick.options[this.dropdown_nick.value].text || data2.email != this.input_email.text)
+                        {
+                            data2 = new ProfileData();
+                        }
                     }
                     data2.nick = this.dropdown_nick.options[this.dropdown_nick.value].text;
                     data2.email = this.input_email.text;

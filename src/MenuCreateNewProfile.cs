@@ -38,7 +38,7 @@ namespace SYSALIN
             else
             {
                 this.retData.Length = 0;
-                CG_get(GlobalCfg.checkNickUrl + this.input_nick.text, this.retData);
+                CG_get(GlobalCfg.checkNickUrl + WWW.EscapeURL(this.input_nick.text), this.retData);
                 string str = this.retData.ToString();
                 if (str == "-1")
                 {

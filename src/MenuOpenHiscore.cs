@@ -28,7 +28,7 @@ namespace SYSALIN
 
         private void yes()
         {
-            CG_browser(GlobalCfg.hiscoreUrl + GlobalCfg.curProfile.nick + "/" + Gameplay.PostScore);
+            CG_browser(GlobalCfg.hiscoreUrl + WWW.EscapeURL(GlobalCfg.curProfile.nick) + "/" + Gameplay.PostScore);
             this.no();
         }
     }

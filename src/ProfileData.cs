@@ -33,7 +33,18 @@ namespace SYSALIN {
 		        XmlSerializer serializer = new XmlSerializer(typeof(ProfileData));
 		        FileStream stream = new FileStream(Application.persistentDataPath+Path.DirectorySeparatorChar+nick_idx+".pro", FileMode.Open);
 		        GlobalCfg.activeProfile = nick_idx;
-		        ProfileData pd = serializer.Deserialize(stream) as ProfileData;
+		        ProfileData pd;
+		        try
+		        {
+			        pd = serializer.Deserialize(stream) as ProfileData;
+		        }
+		        catch (System.InvalidOperationException)
+		        {
+			        // A corrupt or cut-off file is no valid profile; the file is let go so it can
+			        // be written again.
+			        stream.Close();
+			        return false;
+		        }
 		        nick = pd.nick;
 		        email = pd.email;
 		        pass = pd.pass;

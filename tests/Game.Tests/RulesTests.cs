@@ -28,6 +28,9 @@ namespace Game.Tests
             File.WriteAllText(ProfilePath("1"), File.ReadAllText(ProfilePath("1")).Replace("<score>700<", "<score>99999<"));
             Assert.False(new ProfileData().read("1"));
 
+            File.WriteAllText(ProfilePath("1"), "<?xml version=\"1.0\"?>\n<ProfileData><nick>ana");
+            Assert.False(new ProfileData().read("1"));
+
             Assert.False(new ProfileData().read("5"));
             Assert.Equal("0", GlobalCfg.activeProfile);
         }
@@ -80,18 +83,11 @@ namespace Game.Tests
 
         static GameObject mover;
 
-        /// <summary>Queues its activities in Start, after the sequence's own Start and before its first Update.</summary>
-        class Feeder : MonoBehaviour
-        {
-            public static GOActivityData[] items;
-            void Start() { foreach (var d in items) GetComponent<GOActivityManagerSeq>().Add(d); }
-        }
-
+        /// <summary>Queues the activities as soon as the sequence is added, as a caller does.</summary>
         static void Sequence(params GOActivityData[] items)
         {
-            Feeder.items = items;
-            mover.AddComponent<GOActivityManagerSeq>();
-            mover.AddComponent<Feeder>();
+            var sequence = mover.AddComponent<GOActivityManagerSeq>();
+            foreach (var d in items) sequence.Add(d);
         }
 
         /// <summary>A scene with an activity pool and one object to move.</summary>
@@ -125,6 +121,14 @@ namespace Game.Tests
             Assert.Equal(new Vector3(11, 2, -1), mover.transform.position);
             Assert.Equal(5, Pool.pools[Pool.ACTIVITIES_IDX].pool.Count);
             Assert.True(mover.GetComponent<GOActivityManagerSeq>() == null);
+
+            var absolute = Move(new Vector3(1, 2, 3), 1f);
+            absolute.posIsOffset = false;
+            Sequence(absolute);
+            Engine.Run(0.5f);
+            Assert.InRange(mover.transform.position.x, 2f, 10f);
+            Engine.Run(0.6f);
+            Assert.Equal(new Vector3(1, 2, 3), mover.transform.position);
         }
 
         [Fact]
