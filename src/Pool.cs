@@ -36,7 +36,7 @@ namespace SYSALIN {
 	        pool = new Stack ();
 	        for (int i=0; i<total; i++) {
 
-				if (!tank_bug_switch && prefab.GetType().ToString()=="tank_body")
+				if (!tank_bug_switch && prefab.name=="tank_body")
 				{
                     GameObject go = (GameObject)GameObject.Instantiate(prefab);
 					GameObject.Destroy(go);

@@ -59,7 +59,7 @@ namespace SYSALIN {
 		        totalPreloaded += preloadPerFrame;
 		        if (loadingBarRectTransform) {
 			        tmpv2 = loadingBarRectTransform.offsetMax;
-			        tmpv2.x = (Screen.width / totalToPreload) * (totalPreloaded+1);
+			        tmpv2.x = ((float)Screen.width / totalToPreload) * (totalPreloaded+1);
 			        loadingBarRectTransform.offsetMax = tmpv2;
 		        }
 		        return true;
