@@ -256,7 +256,7 @@ namespace SYSALIN
 					if(MenuGameOverShown == false)
 					{
 						MenuGameOverShown = true;
-						menu = (GameObject)Object.Instantiate(Gameplay.prefab_menu_gameover);
+						menu = Object.Instantiate(Gameplay.prefab_menu_gameover);
 					}
 					
 					transform.LookAt(watch_v3);

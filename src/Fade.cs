@@ -31,7 +31,7 @@ namespace SYSALIN
 			// opaque, since alpha starts at 1.
 			if(SceneLoader.PreloadCanvasGO == null)
 			{
-				SceneLoader.PreloadCanvasGO = Object.Instantiate(SceneLoader.prefab_preloadcanvas) as GameObject;
+				SceneLoader.PreloadCanvasGO = Object.Instantiate(SceneLoader.prefab_preloadcanvas);
 			}
 			SceneLoader.PreloadCanvas = SceneLoader.PreloadCanvasGO.GetComponent<Canvas>();
 			Image[] imgs = SceneLoader.PreloadCanvasGO.GetComponentsInChildren<Image>();

@@ -23,7 +23,7 @@ namespace SYSALIN
 		{
 			if(SceneLoader.PreloadCanvasGO == null)
 			{
-				SceneLoader.PreloadCanvasGO = Object.Instantiate(SceneLoader.prefab_preloadcanvasblack) as GameObject;
+				SceneLoader.PreloadCanvasGO = Object.Instantiate(SceneLoader.prefab_preloadcanvasblack);
 			}
 			SceneLoader.PreloadCanvas = SceneLoader.PreloadCanvasGO.GetComponent<Canvas>();
 			Image[] imgs = SceneLoader.PreloadCanvasGO.GetComponentsInChildren<Image>();

@@ -143,7 +143,7 @@ public class Gameplay : MonoBehaviour
 			prefab_menu_mission_completed = pf_menu_mission_completed;
 			prefab_menu_gameover = pf_menu_gameover;
 			//..
-			greenHud = (GameObject)(GameObject.Instantiate(prefab_greenhud));
+			greenHud = GameObject.Instantiate(prefab_greenhud);
 			// The HUD prefab must hold at least two Text children, with score/level first and
 			// reload second.
 			Text[] guiText_components=greenHud.GetComponentsInChildren<Text>();
@@ -332,7 +332,7 @@ public class Gameplay : MonoBehaviour
 			
 			//// Svjetlo
 
-			GameObject go_light = GameObject.Instantiate(prefab_dir_light) as GameObject;
+			GameObject go_light = GameObject.Instantiate(prefab_dir_light);
 
 			//// Svašta
 			
@@ -344,10 +344,10 @@ public class Gameplay : MonoBehaviour
 
 						// mape manje težine
 
-						tmpgo = GameObject.Instantiate(prefab_water_day) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_water_day);
 						tmpgo.transform.position = new Vector3(50f, 0f, 30f);
 
-						tmpgo = GameObject.Instantiate(prefab_map_flat) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_map_flat);
 						tmpgo.transform.position = new Vector3(0f, -6f, 0f);
 						tmpt = tmpgo.GetComponent<Terrain>();
 						
@@ -362,10 +362,10 @@ public class Gameplay : MonoBehaviour
 						
 						// mape manje težine
 
-						tmpgo = GameObject.Instantiate(prefab_water_day) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_water_day);
 						tmpgo.transform.position = new Vector3(50f, 0f, 30f);
 
-						tmpgo = GameObject.Instantiate(prefab_map_flat) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_map_flat);
 						tmpgo.transform.position = new Vector3(0f, -6f, 0f);
 						tmpt = tmpgo.GetComponent<Terrain>();
 						

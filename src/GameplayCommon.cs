@@ -26,7 +26,7 @@ public class GameplayCommon : MonoBehaviour
 				if(!Application.isEditor)
 					Cursor.visible = true;
 				
-				menu_quit = (GameObject)GameObject.Instantiate(Gameplay.prefab_menu_quit);
+				menu_quit = GameObject.Instantiate(Gameplay.prefab_menu_quit);
 				
 				timeStopped = true;
 				Time.timeScale = 0;

@@ -183,14 +183,14 @@ public class GameplayMM : MonoBehaviour
 			
 			//// Svjetlo
 
-			GameObject go_light = GameObject.Instantiate(prefab_dir_light) as GameObject;
+			GameObject go_light = GameObject.Instantiate(prefab_dir_light);
 
 			//// Okolina
 			
-						tmpgo = GameObject.Instantiate(prefab_water_day) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_water_day);
 						tmpgo.transform.position = new Vector3(50f, 0f, 30f);
 						
-						tmpgo = GameObject.Instantiate(prefab_map_flat) as GameObject;
+						tmpgo = GameObject.Instantiate(prefab_map_flat);
 						tmpgo.transform.position = new Vector3(0f, -6f, 0f);
 						tmpt = tmpgo.GetComponent<Terrain>();
 

@@ -28,7 +28,7 @@ public class GetReady : MonoBehaviour
 		
 		//..
 		
-        getready = (GameObject)GameObject.Instantiate(prefab_toplefttext);
+        getready = GameObject.Instantiate(prefab_toplefttext);
         getready_text = getready.GetComponentInChildren<Text>();
         getready_text.text = "Get Ready: 10";
 	}

@@ -63,7 +63,7 @@ namespace SYSALIN
 
         private void onNewProfile()
         {
-            GameObject obj2 = (GameObject) UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
+            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
             obj2.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
             UnityEngine.Object.Destroy(base.gameObject);
         }
@@ -92,7 +92,7 @@ namespace SYSALIN
                     this.res = this.retData.ToString();
                     if (this.res == "-1")
                     {
-                        GameObject obj2 = (GameObject) UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
+                        GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
                         obj2.GetComponent<MenuCreateNewProfile>().msg_text.text = "<color=#ffff00>no profiles associated with this email,\nmake a new one</color>";
                         obj2.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
                         UnityEngine.Object.Destroy(base.gameObject);

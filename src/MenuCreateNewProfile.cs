@@ -58,7 +58,7 @@ namespace SYSALIN
         private void onGoBack()
         {
             UnityEngine.Object.Destroy(base.gameObject);
-            GameObject obj2 = (GameObject) UnityEngine.Object.Instantiate(this.prefab_menu_profile_change);
+            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_change);
             if (this.success)
             {
                 obj2.GetComponent<MenuChangeProfile>().msg_text.text = "<color=#22ff22>Confirmation link sent to email! Opening browser.</color>";

@@ -121,7 +121,7 @@ namespace SYSALIN
 
         public void Multiplayer()
         {
-            GameObject obj2 = (GameObject) UnityEngine.Object.Instantiate(this.prefab_menu_notification);
+            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_notification);
             obj2.GetComponent<MenuNotification>().msg_text.text = "Multiplayer mode coming in v2.0";
         }
 

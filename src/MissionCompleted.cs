@@ -42,7 +42,7 @@ namespace SYSALIN {
                         Gameplay.health = Gameplay.directHeroTank.health = 100;
                         Gameplay.ph.set(Gameplay.gvals[0]-141);
                         Gameplay.SaveGame();
-                        menu = (GameObject)Instantiate(Gameplay.prefab_menu_mission_completed);
+                        menu = Instantiate(Gameplay.prefab_menu_mission_completed);
                         Button button = menu.GetComponentInChildren<Button>();
                         EventSystem.current.SetSelectedGameObject(button.gameObject);
 

@@ -38,11 +38,11 @@ namespace SYSALIN {
 
 				if (!tank_bug_switch && prefab.name=="tank_body")
 				{
-                    GameObject go = (GameObject)GameObject.Instantiate(prefab);
+                    GameObject go = GameObject.Instantiate(prefab);
 					GameObject.Destroy(go);
 					tank_bug_switch = true;
 				} 
-				GameObject g = (GameObject) GameObject.Instantiate(prefab);
+				GameObject g = GameObject.Instantiate(prefab);
 				g.GetComponent<Prefab>().belongsToPool = pool_idx;
 		        g.SetActive(false);
 		        pool.Push(g);
@@ -52,7 +52,7 @@ namespace SYSALIN {
         public Pool(GameObject prefab, int total) {
 	        pool = new Stack ();
 	        for (int i=0; i<total; i++) {
-		        GameObject g = (GameObject) GameObject.Instantiate(prefab);
+		        GameObject g = GameObject.Instantiate(prefab);
 		        g.GetComponent<GOActivity>().belongsToPool = ACTIVITIES_IDX;
 		        g.SetActive(false);
 		        pool.Push(g);

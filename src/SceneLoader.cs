@@ -23,7 +23,7 @@ namespace SYSALIN {
                 prefab_preloadcanvasblack = pf_preloadcanvasblack;
             }
             if (PreloadCanvasGO == null) {
-			    PreloadCanvasGO = (GameObject)GameObject.Instantiate(prefab_preloadcanvas);
+			    PreloadCanvasGO = GameObject.Instantiate(prefab_preloadcanvas);
 		    }
 		    PreloadCanvas = PreloadCanvasGO.GetComponent<Canvas>();
 		    Image[] imgs = PreloadCanvasGO.GetComponentsInChildren<Image>();

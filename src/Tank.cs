@@ -210,7 +210,7 @@ namespace SYSALIN {
       }
       
       if (this.small_fire == null) {
-        this.small_fire = Pool.pools[(int) Pool.FIRE_SMALL_IDX].pool.Pop() as GameObject;
+        this.small_fire = Pool.pools[Pool.FIRE_SMALL_IDX].pool.Pop() as GameObject;
       }
       this.ps_small_fire = this.small_fire.GetComponent<ParticleSystem>();
       this.ps_small_fire.Stop();
@@ -302,7 +302,7 @@ namespace SYSALIN {
 
       // |  side A   | side B    | player on side A
       // pi [first place set, second set .. third set]
-      tmp_go = Pool.pools[(int) Pool.TANK_IDX].pool.Pop() as GameObject;
+      tmp_go = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
       tmpt = tmp_go.GetComponent<Tank>();
       
       tmpt.initialSpawn(placeOnsideA, pos, true);
@@ -333,7 +333,7 @@ namespace SYSALIN {
           // We can place enemies now.
           // |  side A   | side B    | player on side A --- placeOnsideA : true
           // |  side B   | side A    | player on side B --- placeOnsideA : false, meaning !placeOnsideA:true, we want first argument true
-          tmp_go = Pool.pools[(int) Pool.TANK_IDX].pool.Pop() as GameObject;
+          tmp_go = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
           tmpt = tmp_go.GetComponent<Tank>();
           tmpt.initialSpawn(!placeOnsideA, i, false);
 
@@ -475,7 +475,7 @@ namespace SYSALIN {
       // Add a respawn here!
       if (Gameplay.gameMode == 1) {
         // Respawn for SP.
-        tmp_go = Pool.pools[(int) Pool.TANK_IDX].pool.Pop() as GameObject;
+        tmp_go = Pool.pools[Pool.TANK_IDX].pool.Pop() as GameObject;
         
         tmp_go.AddComponent<AINormal>();
         tmpt = tmp_go.GetComponent<Tank>();
@@ -515,7 +515,7 @@ namespace SYSALIN {
         Tank.initialSpawnPlaces[sideA ? 0 : 1, pos] = new InitialSpawnData(tmp_go, tmpt);
         tmp_go.SetActive(true);
         
-        tmp_go = Pool.pools[(int) Pool.BURST_IDX].pool.Pop() as GameObject;
+        tmp_go = Pool.pools[Pool.BURST_IDX].pool.Pop() as GameObject;
         tmp_go.transform.position = tmpv3;
         tmp_go.SetActive(true);
         
@@ -534,7 +534,7 @@ namespace SYSALIN {
     /// </summary>
     public void explode() {
       // Get the broken pieces.
-      tmp_go = Pool.pools[(int) Pool.TANK_BROKEN_IDX].pool.Pop() as GameObject;
+      tmp_go = Pool.pools[Pool.TANK_BROKEN_IDX].pool.Pop() as GameObject;
       tmp_tb = tmp_go.GetComponent<TankBroken>();
       tmp_tb.player = this.player;
 
@@ -568,7 +568,7 @@ namespace SYSALIN {
       tmpv3 = this.transform.position;
       tmpv3.y += 1;
       
-      tmp_go = Pool.pools[(int) Pool.EXPLOSIONS_LARGE_IDX].pool.Pop() as GameObject;
+      tmp_go = Pool.pools[Pool.EXPLOSIONS_LARGE_IDX].pool.Pop() as GameObject;
       tmp_go.transform.position = tmpv3;
       tmp_go.SetActive(true);
       
@@ -669,7 +669,7 @@ namespace SYSALIN {
         }
         
         firingStarted = Time.time;
-        tmp_go = Pool.pools[(int) Pool.TANK_SHELL_IDX].pool.Pop() as GameObject;
+        tmp_go = Pool.pools[Pool.TANK_SHELL_IDX].pool.Pop() as GameObject;
 
         // Fixed an issue with the uploaded shell, it will be a child of the top and copy it's transform causing a really big shell instead of a tiny one.
         tmp_go.transform.parent = this.tank_shell_fire_position.transform;
@@ -1790,7 +1790,7 @@ namespace SYSALIN {
         this.tmpv3 = this.rb.position;
         this.tmpv3.y = 0.1f;
         
-        tmp_go = Pool.pools[(int) Pool.WATER_SPLASHES_TANKS_IDX].pool.Pop() as GameObject;
+        tmp_go = Pool.pools[Pool.WATER_SPLASHES_TANKS_IDX].pool.Pop() as GameObject;
         tmp_go.transform.position = this.tmpv3;
         tmp_go.SetActive(true);
         

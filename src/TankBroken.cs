@@ -41,7 +41,7 @@ namespace SYSALIN {
 				sounds_played = false;
 				startTime = Time.time;
 				waterSplash = fireRemoved = false;
-				fire = Pool.pools[(int)Pool.FIRE_IDX].pool.Pop() as GameObject; // getting flame
+				fire = Pool.pools[Pool.FIRE_IDX].pool.Pop() as GameObject; // getting flame
 				fireRemoved = false;
 				fireStarted = false;
 				initialized = true;
@@ -83,7 +83,7 @@ namespace SYSALIN {
 			// The splash is placed at the surface (y 0) under the wreck, and only once per
 			// sinking.
 			if (tmpv3.y < -1 && !waterSplash) {
-				tmp_go = Pool.pools[(int)Pool.WATER_SPLASHES_TANKS_IDX].pool.Pop() as GameObject;
+				tmp_go = Pool.pools[Pool.WATER_SPLASHES_TANKS_IDX].pool.Pop() as GameObject;
 				tmpv3 = transform.position;
 				tmpv3.y = 0;
 				tmp_go.transform.position = tmpv3;
@@ -105,7 +105,7 @@ namespace SYSALIN {
 			// The player's wreck is never removed this way.
 			if (player) return;
 			
-			tmp_go = Pool.pools[(int)Pool.EXPLOSION_MEDIUM_IDX].pool.Pop() as GameObject;
+			tmp_go = Pool.pools[Pool.EXPLOSION_MEDIUM_IDX].pool.Pop() as GameObject;
 			// Uses the position sampled in the last Update, not the current one.
 			tmp_go.transform.position = tmpv3;
 			
