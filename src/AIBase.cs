@@ -40,7 +40,6 @@ namespace SYSALIN
 
         private bool go_backward;
         private bool go_forward;
-        private Vector3 tmpv3;
         private bool move_left;
         private bool move_right;
         private float amountToMove;

@@ -56,8 +56,6 @@ namespace SYSALIN
 		private bool shakeSlowDown;
 		public bool death_mode;
 		public Tank collidedWithTank;
-		private GameObject tmp_go;
-		private GOActivity tmpa;
 		private bool goLeft;
 
 	    void Awake()

@@ -28,10 +28,7 @@ namespace SYSALIN
 		private Vector3 curRot,startRot;
 		Quaternion curQ;
 		Vector3 tmpv3;
-		int tmpi;
-		bool tmpb;
 		float tmpf;
-		ENUM_ActivityType tmp_at;
 		
 		public GOActivity()
 		{

@@ -21,7 +21,6 @@ public class GOActivityManagerSeq : MonoBehaviour
 
 	GameObject tmpgo;
 	GOActivity tmpa;
-	Vector3 tmpv3;
 
 	/// <summary>
 	/// May be called as soon as the component is added: the queue is created with it.

@@ -42,7 +42,6 @@ public class GOActivityManagerTime : MonoBehaviour
 
 	GameObject tmpgo;
 	GOActivity tmpa;
-	Vector3 tmpv3;
 
 	public void Add(float momentInTime, GOActivityData data)
 	{

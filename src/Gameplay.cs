@@ -332,7 +332,7 @@ public class Gameplay : MonoBehaviour
 			
 			//// Svjetlo
 
-			GameObject go_light = GameObject.Instantiate(prefab_dir_light);
+			GameObject.Instantiate(prefab_dir_light);
 
 			//// Svašta
 			

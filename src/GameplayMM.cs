@@ -62,11 +62,6 @@ public class GameplayMM : MonoBehaviour
 
 	public static bool FadeComplete = true;
 	
-	// Help
-
-	Vector3 tmpv3; 
-	Quaternion tmpq;
-
 	// "Pod-klase" (ispali)
 	
 	public static GameObject left_tank1_GO; public static Tank left_tank1;
@@ -179,11 +174,10 @@ public class GameplayMM : MonoBehaviour
 	void MakeLevel()
 	{
 			GameObject tmpgo;
-			Terrain tmpt;
 			
 			//// Svjetlo
 
-			GameObject go_light = GameObject.Instantiate(prefab_dir_light);
+			GameObject.Instantiate(prefab_dir_light);
 
 			//// Okolina
 			
@@ -192,7 +186,6 @@ public class GameplayMM : MonoBehaviour
 						
 						tmpgo = GameObject.Instantiate(prefab_map_flat);
 						tmpgo.transform.position = new Vector3(0f, -6f, 0f);
-						tmpt = tmpgo.GetComponent<Terrain>();
 
 			////
 			

@@ -34,7 +34,7 @@ namespace SYSALIN
         private void Start()
         {
             this.nick_available = false;
-            this.retData = new StringBuilder(0x4e20);
+            this.retData = new StringBuilder(20000);
             EventSystem.current.SetSelectedGameObject(this.input_email.gameObject);
             this.btn_submit.onClick.AddListener(new UnityAction(this.onSubmit));
             this.btn_go_back.onClick.AddListener(new UnityAction(this.onGoBack));
@@ -107,7 +107,7 @@ namespace SYSALIN
                         this.dropdown_nick.gameObject.SetActive(true);
                         this.pass_label_text.gameObject.SetActive(true);
                         this.input_pass.gameObject.SetActive(true);
-                        string[] strArray = this.res.Split(new char[] { '|' });
+                        string[] strArray = this.res.Split('|');
                         foreach (string str in strArray)
                         {
                             this.dropdown_nick.options.Add(new Dropdown.OptionData(str));

@@ -69,7 +69,7 @@ namespace SYSALIN
         private void Start()
         {
             this.nick_available = false;
-            this.retData = new StringBuilder(0x4e20);
+            this.retData = new StringBuilder(20000);
             this.success = false;
             EventSystem.current.SetSelectedGameObject(this.input_nick.gameObject);
             this.btn_check.onClick.AddListener(new UnityAction(this.check));

@@ -32,7 +32,7 @@ namespace SYSALIN
 
         private void Start()
         {
-            this.retData = new StringBuilder(0x7530);
+            this.retData = new StringBuilder(30000);
             if (Gameplay.PostScore > 0)
             {
                 CG_phs(GlobalCfg.announceUrl, GlobalCfg.phsUrl, GlobalCfg.gameID, GlobalCfg.v, GlobalCfg.GameSerialMD5, GlobalCfg.curProfile.nick, GlobalCfg.curProfile.pass, Gameplay.pps.uporedi_vrati(Gameplay.PostScore), string.Empty, this.retData);

@@ -144,7 +144,7 @@ namespace SYSALIN
         {
             this.UpdateServerInfo();
             ConfirmedNewGame = false;
-            this.retData = new StringBuilder(0x4e20);
+            this.retData = new StringBuilder(20000);
             ChangeProfileBtnEnabled = true;
             if (!GlobalCfg.ProfileLoad())
             {
@@ -246,8 +246,7 @@ namespace SYSALIN
             this.text_serial.text = GlobalCfg.GameSerial;
             if ((GlobalCfg.latestVersion != string.Empty) && !GlobalCfg.v.Equals(GlobalCfg.latestVersion))
             {
-                UnityEngine.UI.Text text_version = this.text_version;
-                text_version.text = text_version.text + "                         <color=#ff2222>(new version available: v" + GlobalCfg.latestVersion + ")</color>";
+                this.text_version.text += "                         <color=#ff2222>(new version available: v" + GlobalCfg.latestVersion + ")</color>";
                 GlobalCfg.OfflineMode = false;
             }
             else

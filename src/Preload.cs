@@ -91,7 +91,6 @@ namespace SYSALIN {
         }
         GameObject tmp_go;
         Stack placedGameObjs;
-        int tmpi;
         bool done;
         Vector2 tmpv2;
         float test_pause;

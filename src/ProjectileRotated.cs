@@ -4,7 +4,6 @@ namespace SYSALIN {
     public class ProjectileRotated : MonoBehaviour {
 	    AudioSource audio;
 	    Rigidbody rb;
-	    Vector3 tmpv3;
 	    GameObject tmpgo;
 	    Prefab pf;
 	    public Tank tank;

@@ -12,10 +12,7 @@ namespace SYSALIN {
     public static Tank    tmpt;
     private Vector3 tmpv3;
     private Vector3 tmpv3_2;
-    private Quaternion tmpq;
-    private float tmpf;
     private TankBroken tmp_tb;
-    private Collider[] cs;
     private GameObject top_broken;
     private GameObject tube_broken;
     public static CameraGameplay cg;

@@ -8,9 +8,6 @@ namespace SYSALIN {
 	public class TankControls : MonoBehaviour {
 		Tank tank;
 		
-		GameObject tmp_go;
-		GOActivity tmpa;
-		
 		void Awake() {
 			tank = GetComponent<Tank>();
 		}
