@@ -63,8 +63,8 @@ namespace SYSALIN
 
         private void onNewProfile()
         {
-            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
-            obj2.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
+            GameObject newProfileMenu = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
+            newProfileMenu.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
             UnityEngine.Object.Destroy(base.gameObject);
         }
 
@@ -92,9 +92,9 @@ namespace SYSALIN
                     this.res = this.retData.ToString();
                     if (this.res == "-1")
                     {
-                        GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
-                        obj2.GetComponent<MenuCreateNewProfile>().msg_text.text = "<color=#ffff00>no profiles associated with this email,\nmake a new one</color>";
-                        obj2.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
+                        GameObject newProfileMenu = UnityEngine.Object.Instantiate(this.prefab_menu_profile_new);
+                        newProfileMenu.GetComponent<MenuCreateNewProfile>().msg_text.text = "<color=#ffff00>no profiles associated with this email,\nmake a new one</color>";
+                        newProfileMenu.GetComponent<MenuCreateNewProfile>().input_email.text = this.input_email.text;
                         UnityEngine.Object.Destroy(base.gameObject);
                     }
                     else if (this.res.Trim() == string.Empty)
@@ -107,12 +107,12 @@ namespace SYSALIN
                         this.dropdown_nick.gameObject.SetActive(true);
                         this.pass_label_text.gameObject.SetActive(true);
                         this.input_pass.gameObject.SetActive(true);
-                        string[] strArray = this.res.Split('|');
-                        foreach (string str in strArray)
+                        string[] nicks = this.res.Split('|');
+                        foreach (string nick in nicks)
                         {
-                            this.dropdown_nick.options.Add(new Dropdown.OptionData(str));
+                            this.dropdown_nick.options.Add(new Dropdown.OptionData(nick));
                         }
-                        if ((strArray.Length > 0) && ((GlobalCfg.curProfile.nick != null) && !GlobalCfg.curProfile.nick.Equals("Guest")))
+                        if ((nicks.Length > 0) && ((GlobalCfg.curProfile.nick != null) && !GlobalCfg.curProfile.nick.Equals("Guest")))
                         {
                             this.onNickPicked();
                         }
@@ -138,24 +138,24 @@ namespace SYSALIN
                 }
                 else
                 {
-                    ProfileData data2 = new ProfileData();
+                    ProfileData profile = new ProfileData();
                     if (System.IO.File.Exists(Application.persistentDataPath + "/" + this.dropdown_nick.value + ".pro"))
                     {
-                        data2.read(this.dropdown_nick.value.ToString());
-                        data2.pass = MD5.md5(this.input_pass.text);
+                        profile.read(this.dropdown_nick.value.ToString());
+                        profile.pass = MD5.md5(this.input_pass.text);
                         // The file holds whoever last had this list position; another account's
                         // progress is not carried over.
-                        if (data2.nick != this.dropdown_nick.options[this.dropdown_nick.value].text || data2.email != this.input_email.text)
+                        if (profile.nick != this.dropdown_nick.options[this.dropdown_nick.value].text || profile.email != this.input_email.text)
                         {
-                            data2 = new ProfileData();
+                            profile = new ProfileData();
                         }
                     }
-                    data2.nick = this.dropdown_nick.options[this.dropdown_nick.value].text;
-                    data2.email = this.input_email.text;
-                    data2.pass = MD5.md5(this.input_pass.text);
-                    data2.write(this.dropdown_nick.value);
+                    profile.nick = this.dropdown_nick.options[this.dropdown_nick.value].text;
+                    profile.email = this.input_email.text;
+                    profile.pass = MD5.md5(this.input_pass.text);
+                    profile.write(this.dropdown_nick.value);
                     System.IO.File.WriteAllText(Application.persistentDataPath + "/active.pro", this.dropdown_nick.value.ToString());
-                    GlobalCfg.curProfile = data2;
+                    GlobalCfg.curProfile = profile;
                     MenuMain.mm_instance.text_profile_nick.text = GlobalCfg.curProfile.nick;
                     this.onGoBack();
                 }

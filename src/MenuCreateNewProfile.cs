@@ -39,16 +39,16 @@ namespace SYSALIN
             {
                 this.retData.Length = 0;
                 CG_get(GlobalCfg.checkNickUrl + WWW.EscapeURL(this.input_nick.text), this.retData);
-                string str = this.retData.ToString();
-                if (str == "-1")
+                string reply = this.retData.ToString();
+                if (reply == "-1")
                 {
                     this.msg_text.text = "<color=#ff0000>nick is already taken</color>";
                 }
-                else if (str == "1")
+                else if (reply == "1")
                 {
                     this.msg_text.text = "<color=#22ff22>nick is available</color>";
                 }
-                else if (str.Trim().Length == 0)
+                else if (reply.Trim().Length == 0)
                 {
                     this.msg_text.text = "<color=#ff2222>check your connection</color>";
                 }
@@ -58,12 +58,12 @@ namespace SYSALIN
         private void onGoBack()
         {
             UnityEngine.Object.Destroy(base.gameObject);
-            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_profile_change);
+            GameObject changeProfileMenu = UnityEngine.Object.Instantiate(this.prefab_menu_profile_change);
             if (this.success)
             {
-                obj2.GetComponent<MenuChangeProfile>().msg_text.text = "<color=#22ff22>Confirmation link sent to email! Opening browser.</color>";
+                changeProfileMenu.GetComponent<MenuChangeProfile>().msg_text.text = "<color=#22ff22>Confirmation link sent to email! Opening browser.</color>";
             }
-            obj2.GetComponent<MenuChangeProfile>().input_email.text = this.input_email.text;
+            changeProfileMenu.GetComponent<MenuChangeProfile>().input_email.text = this.input_email.text;
         }
 
         private void Start()
@@ -103,31 +103,31 @@ namespace SYSALIN
             {
                 this.retData.Length = 0;
                 CG_post(GlobalCfg.accountRequestUrl, "nick=" + WWW.EscapeURL(this.input_nick.text) + "&pass=" + MD5.md5(this.input_pass.text) + "&email=" + WWW.EscapeURL(this.input_email.text) + "&sn=" + WWW.EscapeURL(GlobalCfg.GameSerialMD5), this.retData);
-                string str = this.retData.ToString();
-                if (str == "-1")
+                string reply = this.retData.ToString();
+                if (reply == "-1")
                 {
                     this.msg_text.text = "<color=#ff0000>Someone just took that nick, sorry!</color>";
                 }
-                else if (str == "-2")
+                else if (reply == "-2")
                 {
                     this.msg_text.text = "<color=#ff0000>You already have 3 nicks under this email.</color>";
                 }
-                else if (str == "-3")
+                else if (reply == "-3")
                 {
                     this.msg_text.text = "<color=#ff0000>Too many requests!</color>";
                 }
-                else if (str == "1")
+                else if (reply == "1")
                 {
                     this.success = true;
-                    string str2 = this.input_email.text.Substring(this.input_email.text.IndexOf("@") + 1);
-                    if (str2 == "yahoo.com")
+                    string mailHost = this.input_email.text.Substring(this.input_email.text.IndexOf("@") + 1);
+                    if (mailHost == "yahoo.com")
                     {
-                        str2 = "mail.yahoo.com";
+                        mailHost = "mail.yahoo.com";
                     }
-                    CG_browser("https://" + str2);
+                    CG_browser("https://" + mailHost);
                     this.onGoBack();
                 }
-                else if (str.Trim() == string.Empty)
+                else if (reply.Trim() == string.Empty)
                 {
                     this.msg_text.text = "<color=#ffff00>connection to server lost, check connection</color>";
                 }

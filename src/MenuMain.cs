@@ -121,8 +121,8 @@ namespace SYSALIN
 
         public void Multiplayer()
         {
-            GameObject obj2 = UnityEngine.Object.Instantiate(this.prefab_menu_notification);
-            obj2.GetComponent<MenuNotification>().msg_text.text = "Multiplayer mode coming in v2.0";
+            GameObject notification = UnityEngine.Object.Instantiate(this.prefab_menu_notification);
+            notification.GetComponent<MenuNotification>().msg_text.text = "Multiplayer mode coming in v2.0";
         }
 
         public void NewGame()

@@ -49,13 +49,13 @@ namespace SYSALIN {
     /// This is filled in Awake. When it is empty, Awake stops early and Update does nothing for
     /// this object.
     /// </summary>
-    private Track[] t;
+    private Track[] tracks;
     
     public int health;
     public GameObject small_fire;
     public ParticleSystem ps_small_fire;
     public ParticleSystem ps_firing_blast;
-    private float ff;
+    private float shellForce;
     
     // Tank stats.
     public float maxSpeed = 1.5f;
@@ -403,17 +403,17 @@ namespace SYSALIN {
       this.small_fire = null;
       
       // Getting the init components.
-      t = GetComponentsInChildren<Track>(true);
+      tracks = GetComponentsInChildren<Track>(true);
  
       // make sure there is a this.track_right & this.track_left by looping as tank show up on awake once when game start.
-      if (t.Length == 0) {
+      if (tracks.Length == 0) {
         return;
       }
       
       // This assumes the first Track found is the right one and the second the left, in hierarchy
       // order.
-      this.track_right = t[0];
-      this.track_left = t[1];
+      this.track_right = tracks[0];
+      this.track_left = tracks[1];
       
       this.rb = GetComponent<Rigidbody>();
       this.tank_shell_fire_position = this.transform.FindChild("tank_top").FindChild("tank_tube").FindChild("tank_shell_fire_position").gameObject;
@@ -641,7 +641,7 @@ namespace SYSALIN {
 
     void Update() {
       // A tank with no tracks was never wired in Awake and must not run the movement code.
-      if (isDead || this.t.Length == 0) {
+      if (isDead || this.tracks.Length == 0) {
         // If dead don't move or check for input.
         return;
       }
@@ -686,13 +686,12 @@ namespace SYSALIN {
         if (tubeAngle < 300) {
           // Impulse grows with the barrel angle. For example, 270 gives 770, 300 gives 500 + 300 *
           // 1.6 = 980, and 330 gives 830.
-          this.ff = 500 + tubeAngle;
+          this.shellForce = 500 + tubeAngle;
         }
         else {
-          this.ff = 500 + tubeAngle * (1 + (330 - tubeAngle) / 50);
+          this.shellForce = 500 + tubeAngle * (1 + (330 - tubeAngle) / 50);
         }
-        // Forward or Force forward.
-        tmp_go.GetComponent<Rigidbody>().AddForce(this.tank_shell_fire_position.transform.forward * this.ff, ForceMode.Impulse);
+        tmp_go.GetComponent<Rigidbody>().AddForce(this.tank_shell_fire_position.transform.forward * this.shellForce, ForceMode.Impulse);
         
         fire_shell.Play();
 

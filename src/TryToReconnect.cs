@@ -12,21 +12,21 @@ namespace SYSALIN {
 		[DllImport ("cglib")]
 		private static extern void CG_get(string urlU, StringBuilder retData);
 
-		StringBuilder tmpsb;
+		StringBuilder retData;
 		
 		public GameObject prefab_menu_reconnect;
 		public GameObject prefab_menu_notification;
 		
 		bool contactedServer;
 		
-		GameObject tmpgo;
+		GameObject menu_reconnect;
 		
 		bool skipFrame; // skip the initializing frame
 		
 		// Use this for initialization
 		void Start () {
-			tmpsb = new StringBuilder(300);
-			tmpgo = UnityEngine.Object.Instantiate(prefab_menu_reconnect);
+			retData = new StringBuilder(300);
+			menu_reconnect = UnityEngine.Object.Instantiate(prefab_menu_reconnect);
 			contactedServer = false;
 			
 			// Waits one frame so the reconnect screen is shown before the blocking server call.
@@ -48,10 +48,10 @@ namespace SYSALIN {
 				// GlobalCfg.OfflineMode is read after the call, so the server info update is
 				// expected to set it.
 				if (!GlobalCfg.OfflineMode) {
-					Destroy(tmpgo);
+					Destroy(menu_reconnect);
 					Destroy(this);
 				} else {
-					Destroy(tmpgo);
+					Destroy(menu_reconnect);
 					UnityEngine.Object.Instantiate(prefab_menu_notification).GetComponent<MenuNotification>().msg_text.text = "Failed to connect to server. Check your Internet connection.";
 					Destroy(this);
 				}
@@ -64,10 +64,10 @@ namespace SYSALIN {
 		void contactServer() {
 			// The buffer is reused, so it is emptied before the native call writes into it; it
 			// holds 300 characters.
-			tmpsb.Length = 0;
-			CG_get(GlobalCfg.checkversionUrl, tmpsb);
+			retData.Length = 0;
+			CG_get(GlobalCfg.checkversionUrl, retData);
 			
-			GlobalCfg.latestVersion = tmpsb.ToString();
+			GlobalCfg.latestVersion = retData.ToString();
 			
 			GetComponent<MenuMain>().UpdateServerInfo();
 		}
