@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The gameplay jobs, run from the host as a player runs them, and the rules they rest on.</summary>
+    /// <summary>Playing a level, run from the host as a player runs it, and the rules that play rests on.</summary>
     public class GameplayTests : System.IDisposable
     {
         public GameplayTests() => World.Fresh();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The start-up check and the main menu's jobs, driven through the host's scenes.</summary>
+    /// <summary>The start-up check and the main menu's buttons, driven through the host's scenes.</summary>
     public class MenuTests : System.IDisposable
     {
         public MenuTests() => World.Fresh();
