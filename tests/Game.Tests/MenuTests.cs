@@ -173,6 +173,11 @@ namespace Game.Tests
         {
             World.Boot();
             World.Run("click btn_hall_of_fame");
+            // The button rests for two seconds after opening the page, so a double click opens it once.
+            World.Run("click btn_hall_of_fame");
+            Assert.DoesNotContain("btn_hall_of_fame", World.Screen);
+            World.Run("wait 2.1");
+            Assert.Contains("btn_hall_of_fame", World.Screen);
             World.Run("click btn_buy_the_game");
             Assert.Equal(new[] { GlobalCfg.hiscoreUrl + "Guest/0", GlobalCfg.purchaseUrl }, World.Browsed);
             World.Run("click btn_verify_payment");
